@@ -73,6 +73,8 @@ public class JobTests {
 		Assert.Equal(3.33f, script.endLeft, 0.01f);
 		Assert.Equal(-3.33f, script.endRight, 0.01f);
 		Assert.Equal(4, suonate(esegui("tap button1", "wait 4")).Distinct().Count());
+		avvia("UPDATE configurazione SET numero = 4");
+		Assert.Equal(3.0f / 7.0f, GameObject.Find("SliderNumero").GetComponent<tk2dUIScrollbar>().Value, 0.001f);
 	}
 
 	[Fact]
@@ -119,6 +121,12 @@ public class JobTests {
 		Assert.Equal(1.0f, GameObject.Find("nota22").GetComponent<tk2dSprite>().color.r);
 		Assert.Equal(new []{ 21 }, suonate(esegui("hold nota21 20")));
 		Assert.Equal(0.0f, GameObject.Find("nota21").GetComponent<tk2dSprite>().color.r);
+		Scena.premi(GameObject.Find("nota24"));
+		Scena.frames(20);
+		Input.mousePosition.x += 100;
+		Scena.frame();
+		Scena.rilascia();
+		Assert.Equal(1.0f, GameObject.Find("nota24").GetComponent<tk2dSprite>().color.r);
 	}
 
 	[Fact]
@@ -193,7 +201,8 @@ public class JobTests {
 	public void KeysOutsideOctaveFourAreLockedUntilAllNotesIsOn() {
 		avvia();
 		Assert.Equal(-2.5f, posizione("DisablePulsanti1").z);
-		string stampato = esegui("tap nota19", "tap nota32", "tap nota20", "tap nota31");
+		string stampato = esegui("tap nota19", "tap nota32", "hold nota5 20", "tap nota20", "tap nota31");
+		Assert.Equal(1.0f, GameObject.Find("nota5").GetComponent<tk2dSprite>().color.r);
 		Assert.Contains("suono bloccato\n", stampato);
 		Assert.Contains("suono bloccato 2\n", stampato);
 		Assert.Equal(new []{ 20, 31 }, suonate(stampato));

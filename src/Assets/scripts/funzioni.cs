@@ -151,7 +151,7 @@ public class funzioni : MonoBehaviour
 			if ((int)sliderState.Rows[0]["numero"] == 1) {						
 				GameObject.Find("SliderNumero").GetComponent<tk2dUIScrollbar>().Value = 0.0F;
 			}else{				
-				GameObject.Find("SliderNumero").GetComponent<tk2dUIScrollbar>().Value = (int)sliderState.Rows[0]["numero"]/8.0F;
+				GameObject.Find("SliderNumero").GetComponent<tk2dUIScrollbar>().Value = ((int)sliderState.Rows[0]["numero"] - 1)/7.0F;
 			}
 		}
 	}
@@ -261,6 +261,7 @@ public class funzioni : MonoBehaviour
 					clickEffettuato = 2;			
 				}else if(rayHit.collider.gameObject.name.IndexOf("nota") >= 0){
 					notaSelect = rayHit.collider.gameObject.name;
+					notaColor = rayHit.collider.gameObject.GetComponent<tk2dSprite>().color;
 					Debug.Log("nota cliccata");
 					conteggioDrag = 0;
 					differencePosizionePrecedente = Vector3.zero;
@@ -340,6 +341,10 @@ public class funzioni : MonoBehaviour
 								targetPosition = new Vector3(tastiera.transform.position.x - (differencePosizionePrecedente.x - posizioneAttuale.x), tastiera.transform.position.y, tastiera.transform.position.z);
 								tastiera.transform.position = new Vector3(tastiera.transform.position.x - (differencePosizionePrecedente.x - posizioneAttuale.x), tastiera.transform.position.y, tastiera.transform.position.z);
 							}
+						}else if (conteggioDrag > 10) {
+							tk2dSprite nota = GameObject.Find(notaSelect).GetComponent<tk2dSprite>();
+							nota.color = notaColor;
+							nota.Build();
 						}
 						differencePosizionePrecedente = new Vector3(posizioneAttuale.x, posizioneAttuale.y, 0);
 					}
