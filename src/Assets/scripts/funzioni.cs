@@ -45,9 +45,9 @@ public class funzioni : MonoBehaviour
 		filtroNoteSelect = "''";
 		selectorArr = new ArrayList();
 		
-		float sceenRatio = (float)Screen.width/(float)Screen.height;
-		sceenRatio = (float)Math.Round(sceenRatio,3);
-		Debug.Log("risoluzione = " + sceenRatio);
+		float screenRatio = (float)Screen.width/(float)Screen.height;
+		screenRatio = (float)Math.Round(screenRatio,3);
+		Debug.Log("risoluzione = " + screenRatio);
 		Debug.Log("calcolo = " + Camera.main.ScreenToWorldPoint(new Vector3(0, Screen.height, -10.0f)));
 		posizioneMovimento = 0.0F;
 		notaSelect = string.Empty;		
@@ -237,8 +237,8 @@ public class funzioni : MonoBehaviour
 								slider.Value = 1.0F;
 							}
 							sqlDB.ExecuteNonQuery("UPDATE configurazione SET chords = 1 where id=1");
-							tk2dSprite buttonClasss = GameObject.Find("Slider3").GetComponent<tk2dSprite>();
-							buttonClasss.spriteId = buttonClasss.GetSpriteIdByName("on");
+							tk2dSprite chromaticClass = GameObject.Find("Slider3").GetComponent<tk2dSprite>();
+							chromaticClass.spriteId = chromaticClass.GetSpriteIdByName("on");
 						}
 					}
 				}else if(rayHit.collider.gameObject.name == "back"){
@@ -478,14 +478,14 @@ public class funzioni : MonoBehaviour
 		int tmpValue = int.Parse(tmp.Replace("Note Group (", string.Empty).Replace(")", string.Empty));
 		tk2dSprite chordClass = GameObject.Find("Slider4Chors").GetComponent<tk2dSprite>();
 		string plusFilter = string.Empty;
-		tk2dSprite sharpclass = GameObject.Find("SliderAllPlay").GetComponent<tk2dSprite>();
+		tk2dSprite allNoteClass = GameObject.Find("SliderAllPlay").GetComponent<tk2dSprite>();
 		if (chordClass.spriteId == chordClass.GetSpriteIdByName("on")) {			
 			risultati = sqlDB.ExecuteQuery("SELECT * from chords WHERE notes='" + tmpValue + "' ORDER BY RANDOM() LIMIT 1");
 			string tmpNota = (string)risultati.Rows[0]["add_notes"];
 			string[] arrayNota = tmpNota.Split(new []{','});			
 			DataTable notaBase;
 			
-			if (sharpclass.spriteId == sharpclass.GetSpriteIdByName("on")) {
+			if (allNoteClass.spriteId == allNoteClass.GetSpriteIdByName("on")) {
 				notaBase = sqlDB.ExecuteQuery("SELECT * from note WHERE id <= 24  ORDER BY RANDOM() LIMIT 1");
 				conteggioNoteSelect++;
 				if (filtroNoteSelect == string.Empty) {
@@ -503,22 +503,22 @@ public class funzioni : MonoBehaviour
 			Debug.Log("query = SELECT * from note WHERE id in (" + tmpSql + ")");			
 			risultati = sqlDB.ExecuteQuery("SELECT * from note WHERE id in (" + tmpSql + ")");
 		}else {						
-			tk2dSprite tmpsharpclass = GameObject.Find("Slider3").GetComponent<tk2dSprite>();
-			if (tmpsharpclass.spriteId != tmpsharpclass.GetSpriteIdByName("on")) {
+			tk2dSprite chromaticClass = GameObject.Find("Slider3").GetComponent<tk2dSprite>();
+			if (chromaticClass.spriteId != chromaticClass.GetSpriteIdByName("on")) {
 				plusFilter = " where accident <> 'b' ";
 			}
-			if (tmpsharpclass.spriteId != tmpsharpclass.GetSpriteIdByName("on") && conteggioNoteSelect > 15) {
+			if (chromaticClass.spriteId != chromaticClass.GetSpriteIdByName("on") && conteggioNoteSelect > 15) {
 				conteggioNoteSelect = 0;
 				filtroNoteSelect = "''";
 			}
-			if (sharpclass.spriteId == sharpclass.GetSpriteIdByName("on")) {
+			if (allNoteClass.spriteId == allNoteClass.GetSpriteIdByName("on")) {
 				if (plusFilter != string.Empty) {
 					plusFilter = plusFilter + " AND id not in (" + filtroNoteSelect + ")";
 				}else {
 					plusFilter = " where id not in (" + filtroNoteSelect + ")";
 				}
 			}
-			if (sharpclass.spriteId == sharpclass.GetSpriteIdByName("on")) {				
+			if (allNoteClass.spriteId == allNoteClass.GetSpriteIdByName("on")) {				
 				Debug.Log("query SELECT * from note " + plusFilter + " ORDER BY RANDOM() LIMIT " + tmpValue);
 				risultati = sqlDB.ExecuteQuery("SELECT * from note " + plusFilter + " ORDER BY RANDOM() LIMIT " + tmpValue);
 			}else if (plusFilter == string.Empty) {
@@ -529,7 +529,7 @@ public class funzioni : MonoBehaviour
 				risultati = sqlDB.ExecuteQuery("SELECT * from note " + plusFilter + " AND octave = 4 ORDER BY RANDOM() LIMIT " + tmpValue);
 			}
 			
-			if (sharpclass.spriteId == sharpclass.GetSpriteIdByName("on")) {
+			if (allNoteClass.spriteId == allNoteClass.GetSpriteIdByName("on")) {
 				conteggioNoteSelect++;
 				if (filtroNoteSelect == string.Empty) {
 					filtroNoteSelect = "'" + (string)risultati.Rows[0]["id"] + "'";	
