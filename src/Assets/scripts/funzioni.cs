@@ -45,7 +45,7 @@ public class funzioni : MonoBehaviour
 		filtroNoteSelect = "''";
 		selectorArr = new ArrayList();
 		
-		float screenRatio = (float)Screen.width/(float)Screen.height;
+		float screenRatio = (float)Screen.width/Screen.height;
 		screenRatio = (float)Math.Round(screenRatio,3);
 		Debug.Log("risoluzione = " + screenRatio);
 		Debug.Log("calcolo = " + Camera.main.ScreenToWorldPoint(new Vector3(0, Screen.height, -10.0f)));
@@ -94,14 +94,14 @@ public class funzioni : MonoBehaviour
 			buttonClass.spriteId = buttonClass.GetSpriteIdByName("off");
 		}
 		buttonClass = GameObject.Find("Slider3").GetComponent<tk2dSprite>();
-		Debug.Log("chromatic = " + (int)sliderState.Rows[0]["chromatic"]);
+		Debug.Log("chromatic = " + sliderState.Rows[0]["chromatic"]);
 		if ((int)sliderState.Rows[0]["chromatic"] == 1) {				
 			buttonClass.spriteId = buttonClass.GetSpriteIdByName("on");
 		}else{
 			buttonClass.spriteId = buttonClass.GetSpriteIdByName("off");
 		}
 		tk2dSprite buttonAllGroupClass = GameObject.Find("SliderAllPlay").GetComponent<tk2dSprite>();
-		Debug.Log("SliderAllPlay = " + (int)sliderState.Rows[0]["allnote"]);
+		Debug.Log("SliderAllPlay = " + sliderState.Rows[0]["allnote"]);
 		if ((int)sliderState.Rows[0]["allnote"] == 1) {
 			buttonAllGroupClass.spriteId = buttonClass.GetSpriteIdByName("on");
 		}else{
@@ -112,12 +112,12 @@ public class funzioni : MonoBehaviour
 		    disable2.transform.position = new Vector3(disable2.transform.position.x, disable2.transform.position.y, -2.5f);
 		}
 		tk2dTextMesh textClas = GameObject.Find("notegroup").GetComponent<tk2dTextMesh>();
-		Debug.Log("numero = " + (int)sliderState.Rows[0]["numero"]);
-		textClas.text = "Note Group (" + (int)sliderState.Rows[0]["numero"] + ")";
+		Debug.Log("numero = " + sliderState.Rows[0]["numero"]);
+		textClas.text = "Note Group (" + sliderState.Rows[0]["numero"] + ")";
 		textClas.Commit();
 		maxConteggioTentativi = (int)sliderState.Rows[0]["numero"];
 		tk2dSprite chordClass = GameObject.Find("Slider4Chors").GetComponent<tk2dSprite>();
-		Debug.Log("Slider4Chors = " + (int)sliderState.Rows[0]["chords"]);
+		Debug.Log("Slider4Chors = " + sliderState.Rows[0]["chords"]);
 		if ((int)sliderState.Rows[0]["chords"] == 1) {				
 			chordClass.spriteId = buttonClass.GetSpriteIdByName("on");
 			moltiplicatoreSlider = 3;
@@ -195,8 +195,7 @@ public class funzioni : MonoBehaviour
 								moltiplicatoreSlider = 7;
 								tk2dUIScrollbar slider = GameObject.Find("SliderNumero").GetComponent<tk2dUIScrollbar>();
 								tk2dTextMesh textNoteClas = GameObject.Find("notegroup").GetComponent<tk2dTextMesh>();
-								string tmpValue = textNoteClas.text.Replace("Note Group (", string.Empty).Replace(")", string.Empty);
-								int tmpValueInt = int.Parse(tmpValue);
+								int tmpValueInt = int.Parse(textNoteClas.text.Replace("Note Group (", string.Empty).Replace(")", string.Empty));
 								Debug.Log("valore tmp = " + ((tmpValueInt-1)/8.0F));
 								slider.Value = (tmpValueInt-1)/8.0F;																	
 								sqlDB.ExecuteNonQuery("UPDATE configurazione SET chords = 0 where id=1");
@@ -324,7 +323,7 @@ public class funzioni : MonoBehaviour
 					suonaNota(Input.mousePosition);
 				}else {			
 					Vector3 posizioneAttuale = Camera.main.ScreenPointToRay(Input.mousePosition).origin;
-					if (Mathf.Abs(posizionePrecedente.x - posizioneAttuale.x) > (0.1)) {
+					if (Mathf.Abs(posizionePrecedente.x - posizioneAttuale.x) > 0.1) {
 						if (differencePosizionePrecedente != Vector3.zero) {
 							conteggioDrag = 20;
 							
@@ -474,8 +473,7 @@ public class funzioni : MonoBehaviour
 	
 	private void recuperaSuoni() {
 		tk2dTextMesh textClas = GameObject.Find("notegroup").GetComponent<tk2dTextMesh>();
-		string tmp = textClas.text;
-		int tmpValue = int.Parse(tmp.Replace("Note Group (", string.Empty).Replace(")", string.Empty));
+		int tmpValue = int.Parse(textClas.text.Replace("Note Group (", string.Empty).Replace(")", string.Empty));
 		tk2dSprite chordClass = GameObject.Find("Slider4Chors").GetComponent<tk2dSprite>();
 		string plusFilter = string.Empty;
 		tk2dSprite allNoteClass = GameObject.Find("SliderAllPlay").GetComponent<tk2dSprite>();
@@ -489,14 +487,14 @@ public class funzioni : MonoBehaviour
 				notaBase = sqlDB.ExecuteQuery("SELECT * from note WHERE id <= 24  ORDER BY RANDOM() LIMIT 1");
 				conteggioNoteSelect++;
 				if (filtroNoteSelect == string.Empty) {
-					filtroNoteSelect = "'" + (string)notaBase.Rows[0]["id"] + "'";	
+					filtroNoteSelect = "'" + notaBase.Rows[0]["id"] + "'";	
 				}else {
-					filtroNoteSelect = filtroNoteSelect + ",'" + (string)notaBase.Rows[0]["id"] + "'";	
+					filtroNoteSelect = filtroNoteSelect + ",'" + notaBase.Rows[0]["id"] + "'";	
 				}
 			}else{
 				notaBase = sqlDB.ExecuteQuery("SELECT * from note WHERE id='20' ORDER BY RANDOM() LIMIT 1");
 			}
-			string tmpSql = "'" + (string)notaBase.Rows[0]["id"] + "'";
+			string tmpSql = "'" + notaBase.Rows[0]["id"] + "'";
 			for (int i=0; i<arrayNota.Length;i++) {	
 				tmpSql = tmpSql + ",'" + ((int.Parse((string)notaBase.Rows[0]["id"]) + (int.Parse(arrayNota[i]) - 1))) + "'";
 			}						
@@ -532,9 +530,9 @@ public class funzioni : MonoBehaviour
 			if (allNoteClass.spriteId == allNoteClass.GetSpriteIdByName("on")) {
 				conteggioNoteSelect++;
 				if (filtroNoteSelect == string.Empty) {
-					filtroNoteSelect = "'" + (string)risultati.Rows[0]["id"] + "'";	
+					filtroNoteSelect = "'" + risultati.Rows[0]["id"] + "'";	
 				}else {
-					filtroNoteSelect = filtroNoteSelect + ",'" + (string)risultati.Rows[0]["id"] + "'";	
+					filtroNoteSelect = filtroNoteSelect + ",'" + risultati.Rows[0]["id"] + "'";	
 				}
 			}
 		}
@@ -580,7 +578,7 @@ public class funzioni : MonoBehaviour
 		audioTmp = new AudioSource[risultati.Rows.Count];
 		if (risultati != null) {	
 			for (int i=0;i< risultati.Rows.Count;i++) {
-				audioTmp[i] = GameObject.Find("nota" + (string)risultati.Rows[i]["id"]).GetComponent<AudioSource>();
+				audioTmp[i] = GameObject.Find("nota" + risultati.Rows[i]["id"]).GetComponent<AudioSource>();
 				selectorArr.Add(int.Parse((string)risultati.Rows[i]["id"]));	
 			}
 		}
